@@ -1,0 +1,47 @@
+using Newtonsoft.Json;
+
+namespace Runner.Dispatch.Lannevel
+{
+    public class CompanyFreeInfo
+    {
+        /// <summary>
+        /// Required.Always makes deserialization fail when either object is missing from the JSON.
+        /// </summary>
+        [JsonProperty("BranchMarker", Required = Required.Always)]
+        public BranchMarker BranchMarker { get; set; }
+
+        [JsonProperty("CompanyInfo", Required = Required.Always)]
+        public CompanyInfo CompanyInfo { get; set; }
+    }
+
+    public class BranchMarker
+    {
+        [JsonProperty("PinImage", Required = Required.Always)]
+        public string PinImage { get; set; }
+
+        [JsonProperty("Header", Required = Required.Always)]
+        public string Header { get; set; }
+
+        [JsonProperty("BranchAddress", Required = Required.Always)]
+        public string BranchAddress { get; set; }
+
+        [JsonProperty("EmailId", Required = Required.Always)]
+        public string EmailId { get; set; }
+
+        [JsonProperty("PhoneNumber", Required = Required.Always)]
+        public string PhoneNumber { get; set; }
+
+        [JsonProperty("CloseImage", Required = Required.Always)]
+        public string CloseImage { get; set; }
+
+        /// <summary>
+        /// Stored as long, so fractional coordinates in the JSON cannot be kept here.
+        /// </summary>
+        [JsonProperty("Latitude", Required = Required.Always)]
+        public long Latitude { get; set; }
+
+        [JsonProperty("Longitude", Required = Required.Always)]
+        public long Longitude { get; set; }
+
+    }
+}

@@ -1,0 +1,64 @@
+using Runner.Dispatch.Lannevel.ViewModels;
+using System;
+using System.Collections.ObjectModel;
+using System.Net.Http;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Runner.Dispatch.Lannevel.Pages
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class LinksPage : ContentPage
+    {
+        public ObservableCollection<string> Items { get; set; }
+        bool isRowEven;
+        public LinksPage()
+        {
+            InitializeComponent();
+        }
+        async void Handle_ItemTapped(object sender, ItemTappedEventArgs e)
+        {
+            if (e.Item == null)
+                return;
+            // The cast assumes every item in Links is a Link; any other type throws here.
+            Link item = (Link)e.Item;        
+            try
+            {
+                // Any failure to open the address is swallowed, so deselection below still runs.
+                await Browser.OpenAsync(item.LinkData, BrowserLaunchMode.SystemPreferred);
+            }
+            catch (Exception)
+            {
+            }
+
+            // Manually deselect the tapped Item
+            ((ListView)sender).SelectedItem = null;
+        }
+        /// <summary>
+        /// Tints alternate rows by flipping a page-wide flag on each Appearing event, so the
+        /// pattern follows the order cells appear, not their item index; scrolling and
+        /// RecycleElement reuse can tint different rows.
+        /// </summary>
+        private void ViewCell_Appearing(object sender, EventArgs e)
+        {
+            try
+            {
+                if (!isRowEven)
+                {
+                    ViewCell viewCell = (ViewCell)sender;
+                    if (viewCell.View != null)
+                    {
+                        viewCell.View.BackgroundColor = Color.LightBlue;
+                    }
+
+                }
+                isRowEven = !isRowEven;
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using SQLite;
+using System;
+
+namespace Runner.Dispatch.Lannevel.ViewModels
+{
+    /// <summary>
+    /// Sign-in session saved locally, keyed by SessionID.
+    /// </summary>
+    public class Session
+    {
+        [PrimaryKey]
+        public int SessionID { get; set; }
+        public int UserID { get; set; }
+        public int RunnerID { get; set; }
+        public DateTime LoginTime { get; set; }
+        public DateTime LastActionTime { get; set; }
+        public bool IsActive { get; set; }
+        /// <summary>
+        /// Token and password sit as plain columns in the local table.
+        /// </summary>
+        public string AccessToken { get; set; }
+        public string Password { get; set; }
+        public string Username { get; set; }
+        public string RunnerName { get; set; }
+    }
+}

@@ -2,7 +2,7 @@ using System;
 using SQLite;
 
 
-namespace Runner.Dispatch.Lannevel
+namespace Runner.Dispatch.Lannevel.ViewModels
 {
 
     public class CommLog

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Runner.Dispatch.Lannevel.ViewModels;
 
 namespace Runner.Dispatch.Lannevel
 {

@@ -2,6 +2,7 @@ using System;
 using Runner.Dispatch.Lannevel.Shared;
 using Plugin.Messaging;
 using Runner.Dispatch.Lannevel.ViewModels;
+using Runner.Dispatch.Lannevel.Resources;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
 
@@ -25,14 +26,14 @@ namespace Runner.Dispatch.Lannevel.Pages
         {
             // PhoneNumber is read here rather than in the constructor because the caller sets it
             // after construction.
-            lblCall.Text = string.Format(Resources.AppResources.CallOrSMSPage_lblCall, PhoneNumber);
-            lblSMS.Text = string.Format(Resources.AppResources.CallOrSMSPage_lblSMS, PhoneNumber);
+            lblCall.Text = string.Format(AppResources.CallOrSMSPage_lblCall, PhoneNumber);
+            lblSMS.Text = string.Format(AppResources.CallOrSMSPage_lblSMS, PhoneNumber);
         }
         async void BtnSendSMS_Clicked(object sender, EventArgs e)
         {
             if (pkrSMSTemplate.SelectedIndex < 0)
             {
-                await DisplayAlert(Resources.AppResources.General_Error, Resources.AppResources.CallOrSMSPage_SelectSMS, Resources.AppResources.General_OK);
+                await DisplayAlert(AppResources.General_Error, AppResources.CallOrSMSPage_SelectSMS, AppResources.General_OK);
                 return;
             }
 
@@ -117,7 +118,7 @@ namespace Runner.Dispatch.Lannevel.Pages
             {
                 if (pkrSMSTemplate.SelectedIndex < 0)
                 {
-                    await DisplayAlert(Resources.AppResources.General_Error, Resources.AppResources.CallOrSMSPage_SelectSMS, Resources.AppResources.General_OK);
+                    await DisplayAlert(AppResources.General_Error, AppResources.CallOrSMSPage_SelectSMS, AppResources.General_OK);
                     return;
                 }
 

@@ -1,5 +1,4 @@
 using Runner.Dispatch.Lannevel.Helpers;
-using Runner.Dispatch.Lannevel.Model.Direction;
 using Runner.Dispatch.Lannevel.Resources;
 using Runner.Dispatch.Lannevel.Shared;
 using System;

@@ -3,7 +3,6 @@ using Runner.Dispatch.Lannevel.ViewModels;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Runner.Dispatch.Lannevel.Helpers.Constants;
 
 namespace Runner.Dispatch.Lannevel.Pages
 {

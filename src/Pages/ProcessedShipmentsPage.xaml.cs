@@ -1,6 +1,5 @@
 using System;
 using Runner.Dispatch.Lannevel.ViewModels;
-using Runner.Dispatch.Lannevel.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Runner.Dispatch.Lannevel.Resources;

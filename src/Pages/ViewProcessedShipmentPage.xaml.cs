@@ -1,11 +1,9 @@
 using System;
-using EntryValidator.Common;
 using Newtonsoft.Json;
 using Plugin.Messaging;
-using Runner.Dispatch.Lannevel.Globals;
 using Runner.Dispatch.Lannevel.Helpers;
-using Runner.Dispatch.Lannevel.Models;
 using Runner.Dispatch.Lannevel.Shared;
+using Runner.Dispatch.Lannevel.ViewModels;
 using SQLite;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -19,12 +17,50 @@ namespace Runner.Dispatch.Lannevel.Pages
 
         #region [ Initializing ]
 
-        public ViewProcessedShipmentPage()
+        private ContentPage pgProcessedShipment;
+        private ContentPage pgData;
+        private Label lblAWB;
+        private Label lblCOD;
+        private Label lblConsigneeName;
+        private Label lblAddress1;
+        private Label lblMobile;
+        private Label lblTel1;
+        private Label lblTel2;
+        private StackLayout stckDelivered;
+        private Entry txtRecipientType;
+        private Entry txtRecipient;
+        private StackLayout stckIDNO;
+        private Label lblIDNO;
+        private Label lblPassport;
+        private Entry txtIDNO;
+        private StackLayout stckCollectedValue;
+        private Entry txtCollectdValue;
+        private StackLayout stckNotDelivered;
+        private Entry txtReason;
+        private Entry txtUpdateNotes;
+        private ActivityIndicator spnrSaving;
+
+        public ViewProcessedShipmentPage(ShipmentData shipmentData)
         {
             this.InitializeComponent();
             this.Title = "ProcessedShipment All Data";
             this.pgProcessedShipment.Icon = "person_40.png";
             this.pgData.Icon = "list_40.png";                       
+            this.BindingContext = shipmentData;
+
+            // What no binding fills, restored as ViewShipmentPage restores a saved outcome.
+            this.stckDelivered.IsVisible = shipmentData.StatusID == 5;
+            this.stckNotDelivered.IsVisible = shipmentData.StatusID == 6;
+            Recipient recipient = Main.recipients.Find(x => x.RecipientID == shipmentData.RecipientID);
+            Reason reason = Main.reasons.Find(x => x.ReasonID == shipmentData.ReasonID);
+            this.txtRecipientType.Text = recipient == null ? "" : (Main.fldName == "fNameA" ? recipient.fNameA : recipient.fName);
+            this.txtReason.Text = reason == null ? "" : (Main.fldName == "fNameA" ? reason.fNameA : reason.fName);
+            this.txtRecipient.Text = shipmentData.RecipientName;
+            this.stckIDNO.IsVisible = shipmentData.RequireID;
+            this.lblIDNO.IsVisible = !shipmentData.IsPassport;
+            this.lblPassport.IsVisible = shipmentData.IsPassport;
+            this.txtIDNO.Text = shipmentData.IDNO;
+            this.txtUpdateNotes.Text = shipmentData.UpdateNotes;
         }
 
         #endregion

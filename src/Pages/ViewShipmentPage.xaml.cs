@@ -17,7 +17,7 @@ namespace Runner.Dispatch.Lannevel.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ViewShipmentPage : TabbedPage
     {
-        private Shipment Shipment;
+        protected Shipment Shipment;
 
         public ViewShipmentPage(Shipment shipment)
         {
@@ -372,7 +372,7 @@ namespace Runner.Dispatch.Lannevel.Pages
             }
         }
 
-        private bool Valid()
+        protected virtual bool Valid()
         {
             try
             {

@@ -1,5 +1,4 @@
 using System;
-using Runner.Dispatch.Lannevel.Services;
 using Runner.Dispatch.Lannevel.Shared;
 using Runner.Dispatch.Lannevel.Pages;
 using Newtonsoft.Json;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Runner.Dispatch.Lannevel.Pages;
 using Xamarin.Forms;
 using Newtonsoft.Json;
-using Runner.Dispatch.Lannevel.Actions;
 using Plugin.Geolocator;
 using Runner.Dispatch.Lannevel.Shared;
 

@@ -14,4 +14,9 @@ namespace Runner.Dispatch.Lannevel.ViewModels
         public LogType LogType { get; set; }
         
     }
+
+    public enum LogType
+    {
+        Error
+    }
 }

@@ -104,6 +104,10 @@ namespace Runner.Dispatch.Lannevel.Pages
                                             "https://dispatch.example/assets/jsn/clients.json",
                                             "https://a1.dispatch.example/repo/assets/jsn/clients.json"
                                       };
+                // DISPATCH_CLIENTS_URL, when set, points the list at another address instead.
+                string clientsUrl = Environment.GetEnvironmentVariable("DISPATCH_CLIENTS_URL");
+                if (!string.IsNullOrEmpty(clientsUrl))
+                    ClientsURL = new[] { clientsUrl };
 
                 bool success = false;
                 int urlIndex = 0;
@@ -186,9 +190,13 @@ namespace Runner.Dispatch.Lannevel.Pages
                 txtClientCode.Text = "190101";
             }
 
-            // Convert.ToInt32 throws on empty or non-numeric text here, before the try block, so
-            // this check relies on the numeric keyboard and validator.
-            int clientID = Convert.ToInt32(txtClientCode.Text);
+            // An empty or non-numeric code goes no further than ValidateForm, whose checks show
+            // Login_SelectCompany or mark the code.
+            if (!int.TryParse(txtClientCode.Text, out int clientID))
+            {
+                ValidateForm();
+                return;
+            }
 
             var client = Main.clients.ClientsList.Find(x => x.ClientID == clientID);
             if (client == null) 

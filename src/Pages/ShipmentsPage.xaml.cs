@@ -406,10 +406,11 @@ namespace Runner.Dispatch.Lannevel.Pages
             // The base result is ignored and true is always returned, so the back button never
             // pops this page; it only clears the search filters.
             base.OnBackButtonPressed();
-            // Only three filters are reset; the delivery group search is left as it was.
+            // All four filters are reset.
             Main.activeShipments.PendingFilter = "";
             Main.activeShipments.DeliveredFilter = "";
             Main.activeShipments.NotDeliveredFilter = "";
+            Main.activeShipments.DeliveryGroupFilter = "";
             return true;
         }
 

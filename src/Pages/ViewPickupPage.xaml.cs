@@ -120,9 +120,9 @@ namespace Runner.Dispatch.Lannevel.Pages
                 this.Pickup.VisitTime = System.DateTime.Now;
                 this.Pickup.Lat = position.Latitude;
                 this.Pickup.Lon = position.Longitude;
-                // JsonData is taken from ToString only after the status, time and position are
-                // set, so it holds the values being saved.
-                this.Pickup.JsonData = this.Pickup.ToString();
+                // JsonData is the pickup as JSON, taken only after the status, time and position
+                // are set, so it holds the values being saved.
+                this.Pickup.JsonData = Newtonsoft.Json.JsonConvert.SerializeObject(this.Pickup);
                 this.Pickup.UpdateNotes = "";
 
                 // The row is written locally before the change event and the server sync, so the

@@ -74,10 +74,10 @@ namespace Runner.Dispatch.Lannevel.Pages
             FillPickers();
             #region Fill Data
 
-            // Saved outcomes are restored only into the input fields. The Delivered and Not
-            // Delivered switches are not set from the shipment here.
+            // Saved outcomes are restored into the outcome switch and the input fields.
             if (Shipment.Delivered)
             {
+                swchDelivered.IsToggled = true;
                 pkrRecipient.SelectedItem = Main.recipients.Find(
                     delegate (Recipient recipient)
                     {
@@ -100,6 +100,7 @@ namespace Runner.Dispatch.Lannevel.Pages
 
             if (Shipment.NotDelivered)
             {
+                swchNotDelivered.IsToggled = true;
                 pkrReasons.SelectedItem = Main.reasons.Find(
                     delegate (Reason reason)
                     {
@@ -249,7 +250,7 @@ namespace Runner.Dispatch.Lannevel.Pages
                     // JsonData is taken after the fields above are set, so it includes the new
                     // status, recipient and position but not the IDNO and IsPassport values
                     // assigned below.
-                    shpmnt.JsonData = shpmnt.ToString();
+                    shpmnt.JsonData = Newtonsoft.Json.JsonConvert.SerializeObject(shpmnt);
                     shpmnt.UpdateNotes = "";
                     shpmnt.IDNO = txtIDNO.Text;
                     shpmnt.IsPassport = swchIsPassport.IsToggled;
@@ -264,7 +265,7 @@ namespace Runner.Dispatch.Lannevel.Pages
                     shpmnt.DeliveryDate = DateTime.Now;
                     shpmnt.Lat = psn.Latitude;
                     shpmnt.Lon = psn.Longitude;
-                    shpmnt.JsonData = shpmnt.ToString();
+                    shpmnt.JsonData = Newtonsoft.Json.JsonConvert.SerializeObject(shpmnt);
                     shpmnt.UpdateNotes = txtUpdateNotes.Text;
                     shpmnt.IDNO = "";
                     shpmnt.IsPassport = false;

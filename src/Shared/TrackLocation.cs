@@ -152,9 +152,9 @@ namespace Runner.Dispatch.Lannevel.Shared
         {
             var val = e.Position;
 
-            // Only the latitude is compared, so movement that is purely east-west is dropped.
-            // 0.000003 degrees of latitude is roughly 0.33 m.
-            if (LastPosition != null && Math.Abs(val.Latitude - LastPosition.Latitude) < 0.000003)
+            // A fix is skipped only when it has not moved: 0.000003 degrees is roughly 0.33 m.
+            if (LastPosition != null && Math.Abs(val.Latitude - LastPosition.Latitude) < 0.000003
+                && Math.Abs(val.Longitude - LastPosition.Longitude) < 0.000003)
             {
                 return;
             }

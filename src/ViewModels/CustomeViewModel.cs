@@ -17,7 +17,7 @@ namespace Runner.Dispatch.Lannevel.ViewModels
     public class Login : BaseViewModel
     {
         /// <summary>
-        /// Declared but never invoked here, so a failed login gives no prompt from this class.
+        /// Invoked when the sign-in fails; the page shows its alert.
         /// </summary>
         public Action DisplayInvalidLoginPrompt;
         public string UserName { get; set;} 
@@ -29,8 +29,8 @@ namespace Runner.Dispatch.Lannevel.ViewModels
         {
             // Runs before the credential check, so it happens even when sign-in fails.
             Main.GetClientDebug();
-            // Nothing below runs unless Main.Login returns true; a false result leaves the page as
-            // it is.
+            // Nothing below runs unless Main.Login returns true; a false result raises
+            // DisplayInvalidLoginPrompt.
             if (await Main.Login(UserName,Password))
             {
                 
@@ -48,6 +48,10 @@ namespace Runner.Dispatch.Lannevel.ViewModels
                 Main.DB.DeleteAll<Client>();
                 Main.DB.Insert(Main.currentCompany);
 
+            }
+            else
+            {
+                DisplayInvalidLoginPrompt?.Invoke();
             }
 
         }

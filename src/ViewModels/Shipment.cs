@@ -124,8 +124,7 @@ namespace Runner.Dispatch.Lannevel.ViewModels
 
         }
         /// <summary>
-        /// Copies only part of the fields; IDNO, Delivered, NotDelivered, Lat, Lon, JsonData,
-        /// DeliveryDate, IsPassport, DeliveryGroupAWB and CollectedValue stay at default.
+        /// Copies every field that ShipmentData holds.
         /// </summary>
         public ShipmentData(Shipment shipment)
         {
@@ -168,8 +167,17 @@ namespace Runner.Dispatch.Lannevel.ViewModels
                 Data8 = shipment.Data8;
                 Data9 = shipment.Data9;
                 Data10 = shipment.Data10;
-                // IDNO is not copied, although RequireID is.
                 RequireID = shipment.RequireID;
+                IDNO = shipment.IDNO;
+                Delivered = shipment.Delivered;
+                NotDelivered = shipment.NotDelivered;
+                Lat = shipment.Lat;
+                Lon = shipment.Lon;
+                JsonData = shipment.JsonData;
+                DeliveryDate = shipment.DeliveryDate;
+                IsPassport = shipment.IsPassport;
+                DeliveryGroupAWB = shipment.DeliveryGroupAWB;
+                CollectedValue = shipment.CollectedValue;
 
                 UpdateNotes = shipment.UpdateNotes;
                 RecipientName = shipment.RecipientName;

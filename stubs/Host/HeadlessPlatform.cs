@@ -22,12 +22,12 @@ namespace Runner.Dispatch.Lannevel.Host
     public class HeadlessPlatform : SynchronizationContext
     {
         readonly BlockingCollection<(SendOrPostCallback callback, object state)> queue = new BlockingCollection<(SendOrPostCallback, object)>();
-        readonly Thread uiThread;
+        Thread uiThread;
         int running;
         Page shown;
         bool? nextAnswer;
 
-        public static string DataFolder => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+        public static string DataFolder => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify);
 
         /// <summary>Every alert the app showed, as "title | message".</summary>
         public List<string> Alerts { get; } = new List<string>();
@@ -42,8 +42,7 @@ namespace Runner.Dispatch.Lannevel.Host
         /// </summary>
         public HeadlessPlatform()
         {
-            uiThread = Thread.CurrentThread;
-            SetSynchronizationContext(this);
+            Attach();
             Directory.CreateDirectory(DataFolder);
             Device.PlatformServices = new PlatformServices(this);
             Device.Info = new ScreenInfo();
@@ -54,10 +53,20 @@ namespace Runner.Dispatch.Lannevel.Host
         }
 
         /// <summary>
+        /// Makes the calling thread the UI thread.
+        /// </summary>
+        public void Attach()
+        {
+            uiThread = Thread.CurrentThread;
+            SetSynchronizationContext(this);
+        }
+
+        /// <summary>
         /// The phone starts the app: creates it, sends start and shows its page.
         /// </summary>
         public App Start()
         {
+            Attach();
             App = new App();
             App.SendStart();
             RunUntilIdle();

@@ -43,6 +43,8 @@ public class DispatchServer
     }
 
     JsonArray Array(string name) => seed[name].AsArray();
+
+    public JsonNode Shipment(string awb) => Array("Shipments").FirstOrDefault(s => Str(s, "AWB") == awb);
     static int Int(JsonNode node, string name) => node?[name]?.GetValue<int>() ?? 0;
     static string Str(JsonNode node, string name) => node?[name]?.GetValue<string>();
     static void Log(HttpContext http, string what) => Console.WriteLine($"[server] {http.Request.Method} {http.Request.Path}: {what}");

@@ -63,15 +63,25 @@ namespace Runner.Dispatch.Lannevel.Tests
         protected void StartServer()
         {
             serverApp = DispatchServer.Build(new[] { "--urls", "http://127.0.0.1:0" }, out Server);
-            serverApp.StartAsync().Wait();
+            System.Threading.Tasks.Task.Run(() => serverApp.StartAsync()).Wait();
             ServerUrl = serverApp.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First() + "/";
             Environment.SetEnvironmentVariable("DISPATCH_CLIENTS_URL", ServerUrl + "clients.json");
         }
 
         protected void StopServer()
         {
-            serverApp?.StopAsync().Wait();
+            if (serverApp != null)
+                System.Threading.Tasks.Task.Run(() => serverApp.StopAsync()).Wait();
             serverApp = null;
+        }
+
+        /// <summary>Runs an app routine to its end, with the UI thread doing its work meanwhile.</summary>
+        protected T Run<T>(System.Threading.Tasks.Task<T> task)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            while (!task.IsCompleted && DateTime.UtcNow < deadline)
+                Phone.Wait(0.05);
+            return task.GetAwaiter().GetResult();
         }
 
         protected App StartApp() => Phone.Start();

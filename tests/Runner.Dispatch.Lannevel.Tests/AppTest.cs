@@ -102,6 +102,7 @@ namespace Runner.Dispatch.Lannevel.Tests
         {
             StartServer();
             StartApp();
+            Do(() => Phone.Pick("pkrLang", 1));
             Do(() => Phone.Type("UserName", user));
             Do(() => Phone.Type("Password", password));
             Do(() => Phone.Type("txtClientCode", clientCode));
@@ -113,6 +114,7 @@ namespace Runner.Dispatch.Lannevel.Tests
         {
             SignIn(user, password, clientCode);
             Do(() => Phone.Tap("btnSync"));
+            Phone.Alerts.Clear();
         }
 
         protected Shipment Shipment(string awb) => Main.shipments.Single(s => s.AWB == awb);

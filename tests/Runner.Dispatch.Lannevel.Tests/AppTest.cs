@@ -53,6 +53,9 @@ namespace Runner.Dispatch.Lannevel.Tests
             Main.pickups = new System.Collections.Generic.List<Pickup>();
             Main.processedShipments = new System.Collections.Generic.List<ShipmentData>();
             Main.runnerInfo = null;
+            Main.activeShipments = new ActiveShipments();
+            Main.activePickups = new ActivePickups();
+            Main.activeProcessedShipments = new ActiveProcessedShipments();
             Main.TokenFCM = null;
             CrossGeolocator.Current.IsGeolocationEnabled = true;
             CrossGeolocator.Current.StopListeningAsync().Wait();

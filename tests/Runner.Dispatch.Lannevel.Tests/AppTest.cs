@@ -120,6 +120,17 @@ namespace Runner.Dispatch.Lannevel.Tests
             Phone.Alerts.Clear();
         }
 
+        /// <summary>What the phone prints while the touches run.</summary>
+        protected string Printed(Action touches)
+        {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try { touches(); }
+            finally { Console.SetOut(console); }
+            return output.ToString();
+        }
+
         protected Shipment Shipment(string awb) => Main.shipments.Single(s => s.AWB == awb);
 
         public void Dispose()

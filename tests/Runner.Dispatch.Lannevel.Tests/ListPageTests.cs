@@ -87,10 +87,7 @@ namespace Runner.Dispatch.Lannevel.Tests
         public void CallSmsAndWhatsAppEachWriteTheirCallLog()
         {
             SignInAndSync();
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try
+            string printed = Printed(() =>
             {
                 Do(() => Phone.Tap("btnShipments"));
                 Do(() => Phone.Select("LstPending", 0));
@@ -104,17 +101,13 @@ namespace Runner.Dispatch.Lannevel.Tests
                 Do(() => Phone.Tap("BtnSendSMS"));
                 Phone.Wait(1.1);
                 Do(() => Phone.Tap("BtnSendWhatsApp"));
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            });
             var logs = Main.DB.Table<CommLog>().OrderBy(l => l.CommTypeID).ToList();
             Assert.Equal(new[] { 1, 2, 3 }, logs.Select(l => l.CommTypeID));
             Assert.Equal(new[] { 0, 2, 2 }, logs.Select(l => l.SMSTemplateID));
             Assert.All(logs, l => Assert.Equal(("1001", "01011112222"), (l.AWB, l.PhoneNumber)));
-            Assert.Contains("[phone] SMS sent to 01011112222: I am at your door", output.ToString());
-            Assert.Contains("[phone] open https://wa.me/2001011112222?text=I%20am%20at%20your%20door", output.ToString());
+            Assert.Contains("[phone] SMS sent to 01011112222: I am at your door", printed);
+            Assert.Contains("[phone] open https://wa.me/2001011112222?text=I%20am%20at%20your%20door", printed);
         }
 
         [Fact]
@@ -182,12 +175,7 @@ namespace Runner.Dispatch.Lannevel.Tests
             var row = (ViewCell)Phone.Row("MyListView", 0);
             var labels = Runner.Dispatch.Lannevel.Host.HeadlessPlatform.Descendants(row.View).OfType<Label>().Where(l => l.IsVisible).Select(l => l.Text);
             Assert.Equal(new[] { "Runner handbook", "Rules of the road" }, labels);
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try { Do(() => Phone.Select("MyListView", 0)); }
-            finally { Console.SetOut(console); }
-            Assert.Contains("[phone] browser https://www.example.com/handbook", output.ToString());
+            Assert.Contains("[phone] browser https://www.example.com/handbook", Printed(() => Do(() => Phone.Select("MyListView", 0))));
         }
 
         [Fact]

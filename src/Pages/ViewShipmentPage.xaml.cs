@@ -295,10 +295,10 @@ namespace Runner.Dispatch.Lannevel.Pages
                 Runner.Dispatch.Lannevel.ViewModels.ShipmentData shpmntDt =
                     new Runner.Dispatch.Lannevel.ViewModels.ShipmentData(shpmnt);
                 List<Runner.Dispatch.Lannevel.ViewModels.ShipmentData> processedShipments = Main.processedShipments;
-                // Remove-then-add keeps at most one entry per shipment in the list, provided
-                // ShipmentData equality identifies the shipment. The DB delete-then-insert below
-                // plays the same role for the stored copy.
-                processedShipments.Remove(shpmntDt);
+                // The earlier entry of the same AWB is dropped before the add, so the list keeps one
+                // entry per shipment. The DB delete-then-insert below plays the same role for the
+                // stored copy.
+                processedShipments.RemoveAll(p => p.AWB == shpmntDt.AWB);
                 processedShipments.Add(shpmntDt);
                 Main.DB.Delete(shpmntDt);
                 Main.DB.Insert(shpmntDt);

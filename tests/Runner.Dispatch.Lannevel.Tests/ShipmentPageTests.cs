@@ -124,6 +124,20 @@ namespace Runner.Dispatch.Lannevel.Tests
         }
 
         [Fact]
+        public void ASecondSaveReplacesTheProcessedCopy()
+        {
+            SignInAndSync();
+            StopServer();
+            Deliver("1001");
+            Save();
+            Open("1001", "LstDelivered", 1);
+            Do(() => Phone.Tap("btnNotDelivered"));
+            Do(() => Phone.Pick("pkrReasons", 0));
+            Save();
+            Assert.Equal(6, Assert.Single(Main.processedShipments, p => p.AWB == "1001").StatusID);
+        }
+
+        [Fact]
         public void SavingWithNoOutcomeResetsToPending()
         {
             SignInAndSync();

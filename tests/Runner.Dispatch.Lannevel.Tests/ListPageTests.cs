@@ -185,6 +185,7 @@ namespace Runner.Dispatch.Lannevel.Tests
             Do(() => CrossGeolocator.Current.MoveTo(30.05, 31.23));
             Do(() => CrossGeolocator.Current.MoveTo(30.05, 31.24));
             Do(() => CrossGeolocator.Current.MoveTo(30.05, 31.24));
+            Phone.Wait(1);
             Assert.Equal(new[] { 31.23, 31.24 }, Server.LiveLocations.Select(l => (double)l["Longitude"]));
         }
 

@@ -36,13 +36,13 @@ namespace Runner.Dispatch.Lannevel
         public string CloseImage { get; set; }
 
         /// <summary>
-        /// Stored as long, so fractional coordinates in the JSON cannot be kept here.
+        /// Degrees, with their fractions.
         /// </summary>
         [JsonProperty("Latitude", Required = Required.Always)]
-        public long Latitude { get; set; }
+        public double Latitude { get; set; }
 
         [JsonProperty("Longitude", Required = Required.Always)]
-        public long Longitude { get; set; }
+        public double Longitude { get; set; }
 
     }
 }

@@ -113,6 +113,7 @@ namespace Runner.Dispatch.Lannevel.Shared
                 try { DB.DeleteAll<RunnerInfo>(); } catch (Exception) { }
                 try { DB.DeleteAll<Shipment>(); } catch (Exception) { }
                 try { DB.DeleteAll<ShipmentData>(); } catch (Exception) { }
+                try { SecureStorage.RemoveAll(); } catch (Exception) { }
 
             }
             catch (Exception)
@@ -144,6 +145,8 @@ namespace Runner.Dispatch.Lannevel.Shared
                         session = null;
                         return false;
                     }
+                    session.AccessToken = SecureStorage.GetAsync("AccessToken").Result;
+                    session.Password = SecureStorage.GetAsync("Password").Result;
 
 
                     GetDeliveryStatusesLocal();
@@ -941,6 +944,8 @@ namespace Runner.Dispatch.Lannevel.Shared
                     session.Password = password;
                     DB.DeleteAll<Session>();
                     DB.Insert(session);
+                    await SecureStorage.SetAsync("AccessToken", session.AccessToken);
+                    await SecureStorage.SetAsync("Password", password);
                     return true;
                 }
                 else
@@ -1309,6 +1314,8 @@ namespace Runner.Dispatch.Lannevel.Shared
                     session.Password = password;
                     DB.DeleteAll<Session>();
                     DB.Insert(session);
+                    await SecureStorage.SetAsync("AccessToken", session.AccessToken);
+                    await SecureStorage.SetAsync("Password", password);
                     return true;
                 }
                 else

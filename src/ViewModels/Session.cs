@@ -16,9 +16,11 @@ namespace Runner.Dispatch.Lannevel.ViewModels
         public DateTime LastActionTime { get; set; }
         public bool IsActive { get; set; }
         /// <summary>
-        /// Token and password sit as plain columns in the local table.
+        /// Token and password are kept in the device's secure storage, not in the local table.
         /// </summary>
+        [Ignore]
         public string AccessToken { get; set; }
+        [Ignore]
         public string Password { get; set; }
         public string Username { get; set; }
         public string RunnerName { get; set; }

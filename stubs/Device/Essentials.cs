@@ -1,7 +1,8 @@
 // Stand-in for the Xamarin.Essentials members the app calls: the served package holds only a
 // reference build that throws for them. Dialer, SMS, launcher and browser print one line with
-// what the phone would do; Preferences are kept in a file in the app's data folder; permissions
-// are granted; the media picker returns the picture the host queued with `photo PATH`.
+// what the phone would do; Preferences and SecureStorage are kept in files in the app's data
+// folder; permissions are granted; the media picker returns the picture the host queued with
+// `photo PATH`.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -36,13 +37,17 @@ namespace Xamarin.Essentials
             => Task.FromResult(PermissionStatus.Granted);
     }
 
-    public static class Preferences
+    /// <summary>Keys and values kept in one file of the app's data folder.</summary>
+    class KeyValueFile
     {
-        static readonly object Gate = new object();
+        readonly object gate = new object();
+        readonly string fileName;
 
-        static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Preferences.txt");
+        public KeyValueFile(string fileName) => this.fileName = fileName;
 
-        static Dictionary<string, string> Load()
+        string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), fileName);
+
+        Dictionary<string, string> Load()
         {
             if (!File.Exists(FilePath))
                 return new Dictionary<string, string>();
@@ -52,22 +57,57 @@ namespace Xamarin.Essentials
                 .ToDictionary(parts => parts[0], parts => parts[1]);
         }
 
-        public static bool Get(string key, bool defaultValue)
+        public string Get(string key)
         {
-            lock (Gate)
-                return Load().TryGetValue(key, out string value) && bool.TryParse(value, out bool stored) ? stored : defaultValue;
+            lock (gate)
+                return Load().TryGetValue(key, out string value) ? value : null;
         }
 
-        public static void Set(string key, bool value)
+        public void Set(string key, string value)
         {
-            lock (Gate)
+            lock (gate)
             {
                 var values = Load();
-                values[key] = value.ToString();
+                values[key] = value;
                 Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
                 File.WriteAllLines(FilePath, values.Select(pair => pair.Key + "\t" + pair.Value));
             }
         }
+
+        public void Clear()
+        {
+            lock (gate)
+                File.Delete(FilePath);
+        }
+    }
+
+    public static class Preferences
+    {
+        static readonly KeyValueFile Store = new KeyValueFile("Preferences.txt");
+
+        public static bool Get(string key, bool defaultValue)
+            => bool.TryParse(Store.Get(key), out bool stored) ? stored : defaultValue;
+
+        public static void Set(string key, bool value) => Store.Set(key, value.ToString());
+    }
+
+    /// <summary>
+    /// The phone keeps these values in its keystore; here they are kept in a file of their own,
+    /// apart from the app's database.
+    /// </summary>
+    public static class SecureStorage
+    {
+        static readonly KeyValueFile Store = new KeyValueFile("SecureStorage.txt");
+
+        public static Task<string> GetAsync(string key) => Task.FromResult(Store.Get(key));
+
+        public static Task SetAsync(string key, string value)
+        {
+            Store.Set(key, value);
+            return Task.CompletedTask;
+        }
+
+        public static void RemoveAll() => Store.Clear();
     }
 
     public static class VersionTracking

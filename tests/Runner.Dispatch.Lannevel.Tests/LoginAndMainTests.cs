@@ -20,6 +20,21 @@ namespace Runner.Dispatch.Lannevel.Tests
             Assert.Equal("Nile Couriers-11-ahmed", Control<Label>("lblTitle").Text);
             Assert.Equal(190101, Main.DB.Table<Client>().Single().ClientID);
             Assert.True(System.IO.File.Exists(Main.imgLogoFile));
+            Assert.Equal(30.0444, Main.companyFreeInfo.BranchMarker.Latitude);
+        }
+
+        [Theory]
+        [InlineData("ahmed", "1234", "190101")]
+        [InlineData("sara", "5678", "190201")]
+        public void TheTokenAndPasswordStayOutOfTheDatabaseAndARestartStillSyncs(string user, string password, string code)
+        {
+            SignIn(user, password, code);
+            Assert.DoesNotContain(Main.DB.GetTableInfo("Session"), column => column.Name == "Password" || column.Name == "AccessToken");
+            Phone.Sleep();
+            StartApp();
+            Page<MainPage>();
+            Do(() => Phone.Tap("btnSync"));
+            Assert.Equal("Successful | Sync Successful", Phone.Alerts.Last());
         }
 
         [Fact]

@@ -225,13 +225,13 @@ namespace Runner.Dispatch.Lannevel.Shared
 
             return contents;
         }
-        public static void AddLog(LogType logType, string Data)
+        public static void AddLog(LogType logType, string Data, [System.Runtime.CompilerServices.CallerMemberName] string Title = "")
         {
             Log log = new Log
             {
                 Body = Data,
                 LogType = logType,
-                Title = new System.Diagnostics.StackTrace().GetFrame(1).GetMethod().Name,
+                Title = Title,
                 Time = System.DateTime.Now
             };
 
@@ -340,7 +340,9 @@ namespace Runner.Dispatch.Lannevel.Shared
                 request.Content = contents;
 
                 HttpResponseMessage response = await httpClient.SendAsync(request);
-                response.EnsureSuccessStatusCode();
+                // A refused token comes back as null, like CallAPI's, so the caller signs in again.
+                if (response.StatusCode != HttpStatusCode.Unauthorized)
+                    response.EnsureSuccessStatusCode();
                 Console.WriteLine(await response.Content.ReadAsStringAsync());
 
                 if (response.StatusCode == HttpStatusCode.OK)
@@ -645,10 +647,10 @@ namespace Runner.Dispatch.Lannevel.Shared
             int serial = 0;
             try
             {
-                string Day = DateTime.Now.Day.ToString();
-                string Hour = DateTime.Now.Hour.ToString();
-                string Minut = DateTime.Now.Minute.ToString();
-                string Second = DateTime.Now.Second.ToString();
+                string Day = DateTime.Now.Day.ToString("00");
+                string Hour = DateTime.Now.Hour.ToString("00");
+                string Minut = DateTime.Now.Minute.ToString("00");
+                string Second = DateTime.Now.Second.ToString("00");
                 string Tmmm = DateTime.Now.Millisecond.ToString();
 
                 serial = System.Convert.ToInt32(Day + Hour + Minut + Second);
@@ -802,7 +804,7 @@ namespace Runner.Dispatch.Lannevel.Shared
                             Tel = "0" + Tel;
                         }
                         CallOrSMSPage page = new CallOrSMSPage { PhoneNumber = Tel };
-                        await page.Navigation.PushModalAsync(page);
+                        await App.Navigation().PushModalAsync(page);
                     }
                 }
             }
@@ -815,7 +817,7 @@ namespace Runner.Dispatch.Lannevel.Shared
         {
             if (Address != null)
             {
-                Address = Address.Trim();
+                Address = Uri.EscapeDataString(Address.Trim());
                 if (Address != "")
                 {
                     if (Device.RuntimePlatform == "iOS")
@@ -1138,16 +1140,14 @@ namespace Runner.Dispatch.Lannevel.Shared
                         {
                             return false;
                         }
-                        //do nothing
                     }
                     else
                     {
                         return false;
                     }
                 }
-                else
+                // The reply is applied whether it came at once or after signing in again.
                 {
-
                     DataUpdated dataUpdated = new DataUpdated();
 
                     dataUpdated = JsonConvert.DeserializeObject<DataUpdated>(response.ToString());
@@ -1537,16 +1537,14 @@ namespace Runner.Dispatch.Lannevel.Shared
                         {
                             return false;
                         }
-                        //do nothing
                     }
                     else
                     {
                         return false;
                     }
                 }
-                else
+                // The reply is applied whether it came at once or after signing in again.
                 {
-
                     DataUpdated dataUpdated = new DataUpdated();
 
                     dataUpdated = JsonConvert.DeserializeObject<DataUpdated>(response.ToString());
@@ -1669,7 +1667,7 @@ namespace Runner.Dispatch.Lannevel.Shared
 
                 foreach (Shipment shipment in shipmentPODs)
                 {
-                    MultipartFormDataContent multipartContent = new MultipartFormDataContent();
+                    using MultipartFormDataContent multipartContent = new MultipartFormDataContent();
                     multipartContent.Add(new StreamContent(File.OpenRead(shipment.PhotoPath)), "file", shipment.PhotoPath);
                     multipartContent.Add(new StringContent(shipment.AWB), "AWB");
 
@@ -1683,16 +1681,14 @@ namespace Runner.Dispatch.Lannevel.Shared
                             {
                                 return false;
                             }
-                            //do nothing
                         }
                         else
                         {
                             return false;
                         }
                     }
-                    else
+                    // The reply is applied whether it came at once or after signing in again.
                     {
-
                         GeneralResponse generalResponse = new GeneralResponse();
 
                         generalResponse = JsonConvert.DeserializeObject<GeneralResponse>(response);

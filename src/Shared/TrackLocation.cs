@@ -67,7 +67,7 @@ namespace Runner.Dispatch.Lannevel.Shared
 
         /// <summary>
         /// Returns null on any failure, timeout included, so that the timer loop can skip the cycle
-        /// and keep running.
+        /// and keep running, and a visit can fall back to the last known position.
         /// </summary>
         private static async Task<Position> TryGetLivePositionAsync(int timeoutSeconds = 5)
         {
@@ -205,9 +205,9 @@ namespace Runner.Dispatch.Lannevel.Shared
             try
             {
 
-                // This uses a one-second timeout with no cancellation token. On a null result or a
-                // timeout, the last known position is used instead.
-                var pos = await CrossGeolocator.Current.GetPositionAsync(TimeSpan.FromSeconds(1), null, true);
+                // This waits one second for a fix. On a null result, a timeout or any other failure,
+                // the last known position is used instead.
+                var pos = await TryGetLivePositionAsync(1);
                 if (pos == null && LastPosition == null)
                 {
                     return;
@@ -254,23 +254,16 @@ namespace Runner.Dispatch.Lannevel.Shared
         }
         public static async Task StopListening()
         {
-            // Stopping acts on CurrentMode as set by the last StartListening. If the setting
-            // changed in between, the resource started in the other mode is left running.
-            if (CurrentMode == TrackingMode.EventBased)
+            // Both modes are stopped, whichever the last StartListening chose, so a setting that
+            // changed in between leaves nothing running.
+            if (CrossGeolocator.Current.IsListening && isSubscribed)
             {
-                if (!CrossGeolocator.Current.IsListening || !isSubscribed)
-                {
-                    return;
-                }
                 await CrossGeolocator.Current.StopListeningAsync();
                 CrossGeolocator.Current.PositionChanged -= PositionChanged;
                 CrossGeolocator.Current.PositionError -= PositionError;
                 isSubscribed = false;
             }
-            else if (CurrentMode == TrackingMode.TimerBased)
-            {
-                StopTimer();
-            }
+            StopTimer();
 
         }
 

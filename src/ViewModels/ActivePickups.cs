@@ -50,8 +50,8 @@ namespace Runner.Dispatch.Lannevel.ViewModels
         }
 
         /// <summary>
-        /// Search is case-insensitive and matches a substring in any one of five text fields. A
-        /// null field in a pickup throws when a filter is set.
+        /// Search is case-insensitive and matches a substring in any one of five text fields; a
+        /// null field matches as empty text.
         /// </summary>
         public void ReCalcCToC()
         {
@@ -60,11 +60,11 @@ namespace Runner.Dispatch.Lannevel.ViewModels
                 if (string.IsNullOrEmpty(CToCFilter))
                     return (pickup.PickupTypeID == 2);
                 else
-                    return (pickup.PickupTypeID == 2 && ((pickup.AccountName.ToUpper().Contains(CToCFilter.ToUpper())
-                        || pickup.Address.ToUpper().Contains(CToCFilter.ToUpper())
-                        || pickup.Contact.ToUpper().Contains(CToCFilter.ToUpper())
-                        || pickup.Phone.ToUpper().Contains(CToCFilter.ToUpper())
-                        || pickup.Notes.ToUpper().Contains(CToCFilter.ToUpper()))));
+                    return (pickup.PickupTypeID == 2 && (((pickup.AccountName ?? "").ToUpper().Contains(CToCFilter.ToUpper())
+                        || (pickup.Address ?? "").ToUpper().Contains(CToCFilter.ToUpper())
+                        || (pickup.Contact ?? "").ToUpper().Contains(CToCFilter.ToUpper())
+                        || (pickup.Phone ?? "").ToUpper().Contains(CToCFilter.ToUpper())
+                        || (pickup.Notes ?? "").ToUpper().Contains(CToCFilter.ToUpper()))));
             });
             // Counts the filtered list, so the number shown follows the search text.
             NoOfCToC = CToCPickups.Count;
@@ -128,11 +128,11 @@ namespace Runner.Dispatch.Lannevel.ViewModels
                 if (string.IsNullOrEmpty(NormalFilter))
                     return (pickup.PickupTypeID == 1);
                 else
-                    return (pickup.PickupTypeID == 1 && ((pickup.AccountName.ToUpper().Contains(NormalFilter.ToUpper())
-                        || pickup.Address.ToUpper().Contains(NormalFilter.ToUpper())
-                        || pickup.Contact.ToUpper().Contains(NormalFilter.ToUpper())
-                        || pickup.Phone.ToUpper().Contains(NormalFilter.ToUpper())
-                        || pickup.Notes.ToUpper().Contains(NormalFilter.ToUpper()))));
+                    return (pickup.PickupTypeID == 1 && (((pickup.AccountName ?? "").ToUpper().Contains(NormalFilter.ToUpper())
+                        || (pickup.Address ?? "").ToUpper().Contains(NormalFilter.ToUpper())
+                        || (pickup.Contact ?? "").ToUpper().Contains(NormalFilter.ToUpper())
+                        || (pickup.Phone ?? "").ToUpper().Contains(NormalFilter.ToUpper())
+                        || (pickup.Notes ?? "").ToUpper().Contains(NormalFilter.ToUpper()))));
             });
             NoOfNormal = NormalPickups.Count;
 

@@ -45,14 +45,14 @@ namespace Runner.Dispatch.Lannevel.ViewModels
                     return (ProcessedShipment.StatusID == 5);
                 else
                     return (ProcessedShipment.StatusID == 5 && ((
-                               ProcessedShipment.AWB.ToUpper().Contains(DeliveredFilter.ToUpper()) 
-                            || ProcessedShipment.ConsigneeName.ToUpper().Contains(DeliveredFilter.ToUpper())
-                            || ProcessedShipment.Address1.ToUpper().Contains(DeliveredFilter.ToUpper())
-                            || ProcessedShipment.Address2.ToUpper().Contains(DeliveredFilter.ToUpper())
-                            || ProcessedShipment.Tel1.ToUpper().Contains(DeliveredFilter.ToUpper())
-                            || ProcessedShipment.Tel2.ToUpper().Contains(DeliveredFilter.ToUpper())
-                            || ProcessedShipment.Tel3.ToUpper().Contains(DeliveredFilter.ToUpper())
-                            || ProcessedShipment.Mobile.ToUpper().Contains(DeliveredFilter.ToUpper()))));
+                               (ProcessedShipment.AWB ?? "").ToUpper().Contains(DeliveredFilter.ToUpper()) 
+                            || (ProcessedShipment.ConsigneeName ?? "").ToUpper().Contains(DeliveredFilter.ToUpper())
+                            || (ProcessedShipment.Address1 ?? "").ToUpper().Contains(DeliveredFilter.ToUpper())
+                            || (ProcessedShipment.Address2 ?? "").ToUpper().Contains(DeliveredFilter.ToUpper())
+                            || (ProcessedShipment.Tel1 ?? "").ToUpper().Contains(DeliveredFilter.ToUpper())
+                            || (ProcessedShipment.Tel2 ?? "").ToUpper().Contains(DeliveredFilter.ToUpper())
+                            || (ProcessedShipment.Tel3 ?? "").ToUpper().Contains(DeliveredFilter.ToUpper())
+                            || (ProcessedShipment.Mobile ?? "").ToUpper().Contains(DeliveredFilter.ToUpper()))));
             });
             NoOfDelivered = DeliveredProcessedShipments.Count;
              // Raises a change for CollectdValue, which this class does not define; a binding to
@@ -120,14 +120,14 @@ namespace Runner.Dispatch.Lannevel.ViewModels
                     return (ProcessedShipment.StatusID == 6);
                 else
                     return (ProcessedShipment.StatusID == 6 && ((
-                           ProcessedShipment.AWB.ToUpper().Contains(NotDeliveredFilter.ToUpper()) 
-                        || ProcessedShipment.ConsigneeName.ToUpper().Contains(NotDeliveredFilter.ToUpper())
-                        || ProcessedShipment.Address1.ToUpper().Contains(NotDeliveredFilter.ToUpper())
-                        || ProcessedShipment.Address2.ToUpper().Contains(NotDeliveredFilter.ToUpper())
-                        || ProcessedShipment.Tel1.ToUpper().Contains(NotDeliveredFilter.ToUpper())
-                        || ProcessedShipment.Tel2.ToUpper().Contains(NotDeliveredFilter.ToUpper())
-                        || ProcessedShipment.Tel3.ToUpper().Contains(NotDeliveredFilter.ToUpper())
-                        || ProcessedShipment.Mobile.ToUpper().Contains(NotDeliveredFilter.ToUpper()))));
+                           (ProcessedShipment.AWB ?? "").ToUpper().Contains(NotDeliveredFilter.ToUpper()) 
+                        || (ProcessedShipment.ConsigneeName ?? "").ToUpper().Contains(NotDeliveredFilter.ToUpper())
+                        || (ProcessedShipment.Address1 ?? "").ToUpper().Contains(NotDeliveredFilter.ToUpper())
+                        || (ProcessedShipment.Address2 ?? "").ToUpper().Contains(NotDeliveredFilter.ToUpper())
+                        || (ProcessedShipment.Tel1 ?? "").ToUpper().Contains(NotDeliveredFilter.ToUpper())
+                        || (ProcessedShipment.Tel2 ?? "").ToUpper().Contains(NotDeliveredFilter.ToUpper())
+                        || (ProcessedShipment.Tel3 ?? "").ToUpper().Contains(NotDeliveredFilter.ToUpper())
+                        || (ProcessedShipment.Mobile ?? "").ToUpper().Contains(NotDeliveredFilter.ToUpper()))));
             });
             NoOfNotDelivered = NotDeliveredProcessedShipments.Count;
 

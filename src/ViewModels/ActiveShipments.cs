@@ -53,14 +53,14 @@ namespace Runner.Dispatch.Lannevel.ViewModels
                     return (shipment.StatusID == 4 && shipment.DeliveryGroupAWB==false);
                 else
                     return (shipment.StatusID == 4  && shipment.DeliveryGroupAWB == false && ((
-                               shipment.AWB.ToUpper().Contains(PendingFilter.ToUpper())
-                            || shipment.ConsigneeName.ToUpper().Contains(PendingFilter.ToUpper())
-                            || shipment.Address1.ToUpper().Contains(PendingFilter.ToUpper())
-                            || shipment.Address2.ToUpper().Contains(PendingFilter.ToUpper())
-                            || shipment.Tel1.ToUpper().Contains(PendingFilter.ToUpper())
-                            || shipment.Tel2.ToUpper().Contains(PendingFilter.ToUpper())
-                            || shipment.Tel3.ToUpper().Contains(PendingFilter.ToUpper())
-                            || shipment.Mobile.ToUpper().Contains(PendingFilter.ToUpper()))));
+                               (shipment.AWB ?? "").ToUpper().Contains(PendingFilter.ToUpper())
+                            || (shipment.ConsigneeName ?? "").ToUpper().Contains(PendingFilter.ToUpper())
+                            || (shipment.Address1 ?? "").ToUpper().Contains(PendingFilter.ToUpper())
+                            || (shipment.Address2 ?? "").ToUpper().Contains(PendingFilter.ToUpper())
+                            || (shipment.Tel1 ?? "").ToUpper().Contains(PendingFilter.ToUpper())
+                            || (shipment.Tel2 ?? "").ToUpper().Contains(PendingFilter.ToUpper())
+                            || (shipment.Tel3 ?? "").ToUpper().Contains(PendingFilter.ToUpper())
+                            || (shipment.Mobile ?? "").ToUpper().Contains(PendingFilter.ToUpper()))));
 
             });
             NoOfPending = PendingShipments.Count;
@@ -106,14 +106,14 @@ namespace Runner.Dispatch.Lannevel.ViewModels
                     return (shipment.StatusID == 5);
                 else
                     return (shipment.StatusID == 5 && ((
-                               shipment.AWB.ToUpper().Contains(DeliveredFilter.ToUpper()) 
-                            || shipment.ConsigneeName.ToUpper().Contains(DeliveredFilter.ToUpper())
-                            || shipment.Address1.ToUpper().Contains(DeliveredFilter.ToUpper())
-                            || shipment.Address2.ToUpper().Contains(DeliveredFilter.ToUpper())
-                            || shipment.Tel1.ToUpper().Contains(DeliveredFilter.ToUpper())
-                            || shipment.Tel2.ToUpper().Contains(DeliveredFilter.ToUpper())
-                            || shipment.Tel3.ToUpper().Contains(DeliveredFilter.ToUpper())
-                            || shipment.Mobile.ToUpper().Contains(DeliveredFilter.ToUpper()))));
+                               (shipment.AWB ?? "").ToUpper().Contains(DeliveredFilter.ToUpper()) 
+                            || (shipment.ConsigneeName ?? "").ToUpper().Contains(DeliveredFilter.ToUpper())
+                            || (shipment.Address1 ?? "").ToUpper().Contains(DeliveredFilter.ToUpper())
+                            || (shipment.Address2 ?? "").ToUpper().Contains(DeliveredFilter.ToUpper())
+                            || (shipment.Tel1 ?? "").ToUpper().Contains(DeliveredFilter.ToUpper())
+                            || (shipment.Tel2 ?? "").ToUpper().Contains(DeliveredFilter.ToUpper())
+                            || (shipment.Tel3 ?? "").ToUpper().Contains(DeliveredFilter.ToUpper())
+                            || (shipment.Mobile ?? "").ToUpper().Contains(DeliveredFilter.ToUpper()))));
             });
             NoOfDelivered = DeliveredShipments.Count;
             // CollectdValue is derived from the shipment list, so it is marked stale whenever the
@@ -164,14 +164,14 @@ namespace Runner.Dispatch.Lannevel.ViewModels
                     return (shipment.StatusID == 6 );
                 else
                     return (shipment.StatusID == 6 && ((
-                               shipment.AWB.ToUpper().Contains(NotDeliveredFilter.ToUpper()) 
-                            || shipment.ConsigneeName.ToUpper().Contains(NotDeliveredFilter.ToUpper())
-                            || shipment.Address1.ToUpper().Contains(NotDeliveredFilter.ToUpper())
-                            || shipment.Address2.ToUpper().Contains(NotDeliveredFilter.ToUpper())
-                            || shipment.Tel1.ToUpper().Contains(NotDeliveredFilter.ToUpper())
-                            || shipment.Tel2.ToUpper().Contains(NotDeliveredFilter.ToUpper())
-                            || shipment.Tel3.ToUpper().Contains(NotDeliveredFilter.ToUpper())
-                            || shipment.Mobile.ToUpper().Contains(NotDeliveredFilter.ToUpper()))));
+                               (shipment.AWB ?? "").ToUpper().Contains(NotDeliveredFilter.ToUpper()) 
+                            || (shipment.ConsigneeName ?? "").ToUpper().Contains(NotDeliveredFilter.ToUpper())
+                            || (shipment.Address1 ?? "").ToUpper().Contains(NotDeliveredFilter.ToUpper())
+                            || (shipment.Address2 ?? "").ToUpper().Contains(NotDeliveredFilter.ToUpper())
+                            || (shipment.Tel1 ?? "").ToUpper().Contains(NotDeliveredFilter.ToUpper())
+                            || (shipment.Tel2 ?? "").ToUpper().Contains(NotDeliveredFilter.ToUpper())
+                            || (shipment.Tel3 ?? "").ToUpper().Contains(NotDeliveredFilter.ToUpper())
+                            || (shipment.Mobile ?? "").ToUpper().Contains(NotDeliveredFilter.ToUpper()))));
             });
             NoOfNotDelivered = NotDeliveredShipments.Count;
 
@@ -219,14 +219,14 @@ namespace Runner.Dispatch.Lannevel.ViewModels
                     return shipment.DeliveryGroupAWB;
                 else
                     return (shipment.DeliveryGroupAWB&& ((
-                            shipment.AWB.ToUpper().Contains(DeliveryGroupFilter.ToUpper()) 
-                            || shipment.ConsigneeName.ToUpper().Contains(DeliveryGroupFilter.ToUpper())
-                            || shipment.Address1.ToUpper().Contains(DeliveryGroupFilter.ToUpper())
-                            || shipment.Address2.ToUpper().Contains(DeliveryGroupFilter.ToUpper())
-                            || shipment.Tel1.ToUpper().Contains(DeliveryGroupFilter.ToUpper())
-                            || shipment.Tel2.ToUpper().Contains(DeliveryGroupFilter.ToUpper())
-                            || shipment.Tel3.ToUpper().Contains(DeliveryGroupFilter.ToUpper())
-                            || shipment.Mobile.ToUpper().Contains(DeliveryGroupFilter.ToUpper()))));
+                            (shipment.AWB ?? "").ToUpper().Contains(DeliveryGroupFilter.ToUpper()) 
+                            || (shipment.ConsigneeName ?? "").ToUpper().Contains(DeliveryGroupFilter.ToUpper())
+                            || (shipment.Address1 ?? "").ToUpper().Contains(DeliveryGroupFilter.ToUpper())
+                            || (shipment.Address2 ?? "").ToUpper().Contains(DeliveryGroupFilter.ToUpper())
+                            || (shipment.Tel1 ?? "").ToUpper().Contains(DeliveryGroupFilter.ToUpper())
+                            || (shipment.Tel2 ?? "").ToUpper().Contains(DeliveryGroupFilter.ToUpper())
+                            || (shipment.Tel3 ?? "").ToUpper().Contains(DeliveryGroupFilter.ToUpper())
+                            || (shipment.Mobile ?? "").ToUpper().Contains(DeliveryGroupFilter.ToUpper()))));
             });
             NoOfDeliveryGroup = DeliveryGroupShipments.Count;
 
@@ -263,7 +263,7 @@ namespace Runner.Dispatch.Lannevel.ViewModels
         #region All
         /// <summary>
         /// Rebuilds every list from Shared.Main.shipments. A throw partway through, such as a null
-        /// field while a filter is set, leaves later lists unchanged.
+        /// shared list, leaves later lists unchanged.
         /// </summary>
         public void ReCalcShipments()
         {

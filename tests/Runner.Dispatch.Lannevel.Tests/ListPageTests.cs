@@ -111,6 +111,14 @@ namespace Runner.Dispatch.Lannevel.Tests
         }
 
         [Fact]
+        public void TheSharedCallRoutineOpensTheCallPage()
+        {
+            SignInAndSync();
+            Do(() => Main.CallOrSMSAsync("10 1111 2222"));
+            Assert.Equal("01011112222", Page<CallOrSMSPage>().PhoneNumber);
+        }
+
+        [Fact]
         public void PickupListsSplitByTypeAndSearch()
         {
             SignInAndSync();
@@ -197,6 +205,17 @@ namespace Runner.Dispatch.Lannevel.Tests
             Do(() => CrossGeolocator.Current.MoveTo(30.1, 31.2));
             var track = Main.DB.Table<LocationTrack>().Single();
             Assert.Equal((30.1, 31.2, false), (track.Latitude, track.Longitude, track.UpdateLiveLocation));
+        }
+
+        [Fact]
+        public void AVisitWithNoFixIsSavedAtTheLastKnownPosition()
+        {
+            SignInAndSync();
+            Do(() => CrossGeolocator.Current.MoveTo(30.1, 31.2));
+            CrossGeolocator.Current.IsGeolocationEnabled = false;
+            Run(TrackLocation.SaveVisitLocation(Shipment("1001")).ContinueWith(save => save.IsCompleted));
+            var visit = Assert.Single(Server.LiveLocations, l => (bool)l["IsVisit"]);
+            Assert.Equal(("1001", 30.1), ((string)visit["AWB"], (double)visit["Latitude"]));
         }
 
         [Theory]

@@ -51,34 +51,33 @@ namespace Runner.Dispatch.Lannevel.Pages
 
             var m = CrossMessaging.Current.SmsMessenger;
 
-            // When the device cannot send in the background, nothing is sent and no log entry is
-            // written.
-            if (m.CanSendSmsInBackground)
+            try
             {
-                try
-                {
+                // When the device cannot send in the background, the compose screen opens instead.
+                if (m.CanSendSmsInBackground)
                     m.SendSmsInBackground(PhoneNumber, sms);
-                }
-                catch (Exception)
+                else
+                    await Main.SendSMSAsync(PhoneNumber, sms);
+            }
+            catch (Exception)
+            {
+                // Falls back to the compose screen, which only opens it; the log below is
+                // written either way, even if neither send path ran.
+                if (m.CanSendSms)
+                    m.SendSms(PhoneNumber, sms);
+            }
+            finally
+            {
+                var clog = new ViewModels.CommLog
                 {
-                    // Falls back to the compose screen, which only opens it; the log below is
-                    // written either way, even if neither send path ran.
-                    if (m.CanSendSms)
-                        m.SendSms(PhoneNumber, sms);
-                }
-                finally
-                {
-                    var clog = new ViewModels.CommLog
-                    {
-                        AWB = AWB,
-                        CommTypeID = 2,
-                        SMSTemplateID = template.SMSTemplateID,
-                        PhoneNumber = PhoneNumber,
-                        TransDate = DateTime.Now,
-                        Serial = Main.GetSerial()
-                    };
-                    Main.DB.Insert(clog);
-                }
+                    AWB = AWB,
+                    CommTypeID = 2,
+                    SMSTemplateID = template.SMSTemplateID,
+                    PhoneNumber = PhoneNumber,
+                    TransDate = DateTime.Now,
+                    Serial = Main.GetSerial()
+                };
+                Main.DB.Insert(clog);
             }
         }
         async void BtnPlacePhoneCall_Clicked(object sender, EventArgs e)
@@ -104,8 +103,9 @@ namespace Runner.Dispatch.Lannevel.Pages
                 };
                 Main.DB.Insert(clog);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert(AppResources.General_Error, ex.Message, AppResources.General_OK);
             }
         }
         void BtnClose_Clicked(object sender, EventArgs e)
@@ -143,7 +143,7 @@ namespace Runner.Dispatch.Lannevel.Pages
                 // the query, and a null template text becomes an empty message.
                 await Xamarin.Essentials.Launcher.OpenAsync(new Uri("https://wa.me/" + CountryCode + PhoneNumber + "?text=" + Uri.EscapeDataString(sms ?? "")));
                 // The log entry is written only after the launcher returns; if opening the link
-                // throws, nothing is logged and the error is swallowed.
+                // throws, nothing is logged and the error is shown.
                 var clog = new ViewModels.CommLog
                 {
                     AWB = AWB,
@@ -155,9 +155,9 @@ namespace Runner.Dispatch.Lannevel.Pages
                 };
                 Main.DB.Insert(clog);
             }
-            catch(Exception)
+            catch(Exception ex)
             {
-
+                await DisplayAlert(AppResources.General_Error, ex.Message, AppResources.General_OK);
             }
         }
     }

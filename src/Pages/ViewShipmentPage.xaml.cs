@@ -247,13 +247,12 @@ namespace Runner.Dispatch.Lannevel.Pages
                     shpmnt.DeliveryDate = DateTime.Now;
                     shpmnt.Lat = psn.Latitude;
                     shpmnt.Lon = psn.Longitude;
-                    // JsonData is taken after the fields above are set, so it includes the new
-                    // status, recipient and position but not the IDNO and IsPassport values
-                    // assigned below.
-                    shpmnt.JsonData = Newtonsoft.Json.JsonConvert.SerializeObject(shpmnt);
                     shpmnt.UpdateNotes = "";
                     shpmnt.IDNO = txtIDNO.Text;
                     shpmnt.IsPassport = swchIsPassport.IsToggled;
+                    // JsonData is taken after every field above is set, so it holds the new status,
+                    // recipient, ID and position.
+                    shpmnt.JsonData = Newtonsoft.Json.JsonConvert.SerializeObject(shpmnt);
                 }
 
                 if (shpmnt.NotDelivered)
@@ -265,10 +264,10 @@ namespace Runner.Dispatch.Lannevel.Pages
                     shpmnt.DeliveryDate = DateTime.Now;
                     shpmnt.Lat = psn.Latitude;
                     shpmnt.Lon = psn.Longitude;
-                    shpmnt.JsonData = Newtonsoft.Json.JsonConvert.SerializeObject(shpmnt);
                     shpmnt.UpdateNotes = txtUpdateNotes.Text;
                     shpmnt.IDNO = "";
                     shpmnt.IsPassport = false;
+                    shpmnt.JsonData = Newtonsoft.Json.JsonConvert.SerializeObject(shpmnt);
                 }
 
                 // Neither switch on resets the shipment to status 4 and clears the result fields,
@@ -316,7 +315,7 @@ namespace Runner.Dispatch.Lannevel.Pages
                 // The driver must confirm before one save changes every shipment in the delivery
                 // group. Cancel aborts with nothing saved.
                 if (!await DisplayAlert(Runner.Dispatch.Lannevel.Resources.AppResources.General_Alert, string.Format(Runner.Dispatch.Lannevel.Resources.AppResources.ShipmentPage_DeliveryGroupAlert,
-                Main.activeShipments.DeliveryGroupShipments.Count.ToString()),
+                Main.activeShipments.DeliveryGroupShipments?.Count.ToString()),
                 Runner.Dispatch.Lannevel.Resources.AppResources.General_OK, Runner.Dispatch.Lannevel.Resources.AppResources.General_Cancel))
                 {
                     return;
@@ -450,12 +449,10 @@ namespace Runner.Dispatch.Lannevel.Pages
 
                 if (!swchIsPassport.IsToggled)
                 {
-                    // Only non-passport IDs are pattern-checked: the input must contain a 14-digit
-                    // run made of a leading 2 or 3, two digits, a month 01-12, a day 01-31, a
-                    // two-digit code from the listed set, then five digits. The pattern is
-                    // unanchored, so longer input containing such a run also passes, and the "|"
-                    // inside [2|3] is matched as a literal character.
-                    string pattern = @"[2|3]([0-9][0-9])(0[1-9]|1[0-2])(0[1-9]|[12]\d|3[01])(01|02|03|04|11|12|13|14|15|16|17|18|19|21|22|23|24|25|26|27|28|29|31|32|33|34|35|88)\d\d\d\d\d";
+                    // Only non-passport IDs are pattern-checked: the input must be exactly 14 digits
+                    // made of a leading 2 or 3, two digits, a month 01-12, a day 01-31, a
+                    // two-digit code from the listed set, then five digits.
+                    string pattern = @"^[23]([0-9][0-9])(0[1-9]|1[0-2])(0[1-9]|[12]\d|3[01])(01|02|03|04|11|12|13|14|15|16|17|18|19|21|22|23|24|25|26|27|28|29|31|32|33|34|35|88)\d\d\d\d\d$";
                     return Regex.IsMatch(txtIDNO.Text, pattern);
                 }
 

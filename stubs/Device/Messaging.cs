@@ -18,7 +18,8 @@ namespace Plugin.Messaging
     public class SmsTask
     {
         public bool CanSendSms => true;
-        public bool CanSendSmsInBackground => true;
+        /// <summary>A phone that cannot send in the background only opens the compose screen.</summary>
+        public bool CanSendSmsInBackground { get; set; } = true;
 
         public void SendSms(string recipient, string message)
         {

@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.Extensions.DependencyInjection;
 using Plugin.Geolocator;
+using Plugin.Messaging;
 using Runner.Dispatch.Lannevel.Host;
 using Runner.Dispatch.Lannevel.Shared;
 using Runner.Dispatch.Lannevel.ViewModels;
@@ -59,6 +60,7 @@ namespace Runner.Dispatch.Lannevel.Tests
             Main.TokenFCM = null;
             CrossGeolocator.Current.IsGeolocationEnabled = true;
             CrossGeolocator.Current.StopListeningAsync().Wait();
+            CrossMessaging.Current.SmsMessenger.CanSendSmsInBackground = true;
             MobileBarcodeScanner.QueuedCodes.Clear();
             MediaPicker.QueuedPhotos.Clear();
         }

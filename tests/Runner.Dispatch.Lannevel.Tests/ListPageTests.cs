@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Plugin.Geolocator;
+using Plugin.Messaging;
 using Runner.Dispatch.Lannevel.Pages;
 using Runner.Dispatch.Lannevel.Shared;
 using Runner.Dispatch.Lannevel.ViewModels;
@@ -108,6 +109,23 @@ namespace Runner.Dispatch.Lannevel.Tests
             Assert.All(logs, l => Assert.Equal(("1001", "01011112222"), (l.AWB, l.PhoneNumber)));
             Assert.Contains("[phone] SMS sent to 01011112222: I am at your door", printed);
             Assert.Contains("[phone] open https://wa.me/2001011112222?text=I%20am%20at%20your%20door", printed);
+        }
+
+        [Fact]
+        public void WithoutBackgroundSmsTheComposeScreenOpensAndTheSmsIsLogged()
+        {
+            SignInAndSync();
+            CrossMessaging.Current.SmsMessenger.CanSendSmsInBackground = false;
+            string printed = Printed(() =>
+            {
+                Do(() => Phone.Tap("btnShipments"));
+                Do(() => Phone.Select("LstPending", 0));
+                Do(() => Phone.Tap("lblMobile"));
+                Do(() => Phone.Pick("pkrSMSTemplate", 1));
+                Do(() => Phone.Tap("BtnSendSMS"));
+            });
+            Assert.Contains("[phone] SMS compose to 01011112222: I am at your door", printed);
+            Assert.Equal(2, Main.DB.Table<CommLog>().Single().CommTypeID);
         }
 
         [Fact]

@@ -36,24 +36,19 @@ namespace Runner.Dispatch.Lannevel.Pages
             ((ListView)sender).SelectedItem = null;
         }
         /// <summary>
-        /// Tints alternate rows by flipping a page-wide flag on each Appearing event, so the
-        /// pattern follows the order cells appear, not their item index; scrolling and
-        /// RecycleElement reuse can tint different rows.
+        /// Tints alternate rows by their item's index in the list, and clears the tint of the
+        /// others, so a cell reused by RecycleElement shows the tint of the row it now holds.
         /// </summary>
         private void ViewCell_Appearing(object sender, EventArgs e)
         {
             try
             {
-                if (!isRowEven)
+                ViewCell viewCell = (ViewCell)sender;
+                isRowEven = Shared.Main.links.IndexOf((Link)viewCell.BindingContext) % 2 == 1;
+                if (viewCell.View != null)
                 {
-                    ViewCell viewCell = (ViewCell)sender;
-                    if (viewCell.View != null)
-                    {
-                        viewCell.View.BackgroundColor = Color.LightBlue;
-                    }
-
+                    viewCell.View.BackgroundColor = isRowEven ? Color.Default : Color.LightBlue;
                 }
-                isRowEven = !isRowEven;
             }
             catch (Exception)
             {

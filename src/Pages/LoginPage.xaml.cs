@@ -112,8 +112,8 @@ namespace Runner.Dispatch.Lannevel.Pages
                 bool success = false;
                 int urlIndex = 0;
 
-                // Each list URL is tried in order until one download succeeds.
-                while (success == false)
+                // Each list URL is tried in order until one download succeeds or none is left.
+                while (success == false && urlIndex < ClientsURL.Length)
                 {
                     success = await Main.GetClientsList(ClientsURL[urlIndex]);
                     urlIndex++;
@@ -155,7 +155,7 @@ namespace Runner.Dispatch.Lannevel.Pages
             // GetClientLogo, so the logo is then left unchanged.
             byte[] dd = System.Convert.FromBase64String(imageString);
 
-            using (FileStream st = new FileStream(Main.imgLogoFile, FileMode.OpenOrCreate, FileAccess.Write))
+            using (FileStream st = new FileStream(Main.imgLogoFile, FileMode.Create, FileAccess.Write))
             {
                 await st.WriteAsync(dd);
             }

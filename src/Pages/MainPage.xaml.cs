@@ -176,10 +176,13 @@ namespace Runner.Dispatch.Lannevel.Pages
             var locationService = DependencyService.Get<ILocationService>();
             if (e.Value)
             {
-                // Turning the switch on with invalid GPS returns before saving, so the switch
-                // stays on while the stored flag keeps its old value and no tracking starts.
+                // Turning the switch on with invalid GPS turns it back off, which stores the flag
+                // as off, and no tracking starts.
                 if (!Shared.Main.IsValidGPS(true))
+                {
+                    LocationSwitch.IsToggled = false;
                     return;
+                }
 
                 if (locationService != null)
                     locationService.Start();

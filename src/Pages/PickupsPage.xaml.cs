@@ -48,8 +48,9 @@ namespace Runner.Dispatch.Lannevel.Pages
             // Clearing the selection lets the same row be tapped again; it re-fires this handler
             // with null, which the check above ignores.
             LstCToC.SelectedItem = null;
-            // A handler is added on every open of the row, so repeated opens run ReCalcPickups
-            // once per subscription.
+            // The handler is taken off before it is added, so repeated opens run ReCalcPickups
+            // once.
+            item.DataChanged -= OnDataChanged;
             item.DataChanged += OnDataChanged;
             // PushModalAsync completes once the page is shown, not when it closes, so the spinner
             // is hidden right after.
@@ -74,6 +75,7 @@ namespace Runner.Dispatch.Lannevel.Pages
             spnrNormal.IsRunning = true;
             var item = (ViewModels.Pickup)e.SelectedItem;
             LstNormal.SelectedItem = null;
+            item.DataChanged -= OnDataChanged;
             item.DataChanged += OnDataChanged;
             await Navigation.PushModalAsync(new ViewPickupPage(item));
             spnrNormal.IsVisible = false;

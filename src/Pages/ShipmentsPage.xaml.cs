@@ -429,8 +429,9 @@ namespace Runner.Dispatch.Lannevel.Pages
             // fires only when the selection changes; the null check above drops the event this
             // reset raises.
             LstPending.SelectedItem = null;
-            // A handler is added on every tap and never removed, so a shipment opened several
-            // times recalculates the lists once per subscription when its data changes.
+            // The handler is taken off before it is added, so a shipment opened several times
+            // recalculates the lists once when its data changes.
+            selectedShipment.DataChanged -= OnDataChanged;
             selectedShipment.DataChanged += OnDataChanged;
 
             // Company API version 7 gets its own detail page; every other version uses the general
@@ -482,6 +483,7 @@ namespace Runner.Dispatch.Lannevel.Pages
             spnrDelivered.IsVisible = true;
             spnrDelivered.IsRunning = true;
             Shipment selectedShipment = (Shipment)e.SelectedItem;
+            selectedShipment.DataChanged -= OnDataChanged;
             selectedShipment.DataChanged += OnDataChanged;
             LstDelivered.SelectedItem = null;
             if (Main.currentCompany.ApiVersion == 7)
@@ -525,6 +527,7 @@ namespace Runner.Dispatch.Lannevel.Pages
             spnrNotDelivered.IsVisible = true;
             spnrNotDelivered.IsRunning = true;
             Shipment selectedShipment = (Shipment)e.SelectedItem;
+            selectedShipment.DataChanged -= OnDataChanged;
             selectedShipment.DataChanged += OnDataChanged;
             LstNotDelivered.SelectedItem = null;
             if (Main.currentCompany.ApiVersion == 7)
@@ -568,6 +571,7 @@ namespace Runner.Dispatch.Lannevel.Pages
             spnrDeliveryGroup.IsVisible = true;
             spnrDeliveryGroup.IsRunning = true;
             Shipment selectedShipment = (Shipment)e.SelectedItem;
+            selectedShipment.DataChanged -= OnDataChanged;
             selectedShipment.DataChanged += OnDataChanged;
             LstDeliveryGroup.SelectedItem = null;
             if (Main.currentCompany.ApiVersion == 7)

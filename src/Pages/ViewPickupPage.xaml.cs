@@ -141,8 +141,9 @@ namespace Runner.Dispatch.Lannevel.Pages
                 //  Sync the data up to the server
                 this.DoSyncData();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert(AppResources.General_Error, ex.Message, AppResources.General_OK);
             }
 
             this.spnrSaving.IsVisible = false;
@@ -188,9 +189,8 @@ namespace Runner.Dispatch.Lannevel.Pages
                     return false;
                 }
 
-                // Input that is not a whole number throws here, and the catch turns it into a
-                // failed validation with no alert.
-                if (Convert.ToInt32(this.txtActualAWBs.Text) <= 0)
+                // Input that is not a whole number gets the same alert as a count below one.
+                if (!int.TryParse(this.txtActualAWBs.Text, out int actualAWBs) || actualAWBs <= 0)
                 {
                     await DisplayAlert(AppResources.General_Error, AppResources.PickupPage_EnterActualAWBs, AppResources.General_OK);
                     this.txtActualAWBs.Focus();

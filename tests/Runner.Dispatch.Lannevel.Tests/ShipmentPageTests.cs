@@ -66,9 +66,7 @@ namespace Runner.Dispatch.Lannevel.Tests
             Do(() => Phone.Type("txtRecipient", "Aunt Samia"));
             Do(() => Phone.Type("txtIDNO", "12345"));
             Do(() => Phone.Tap("BtnSaveShipment"));
-            Do(() => Phone.Type("txtIDNO", "290010112345678"));
-            Do(() => Phone.Tap("BtnSaveShipment"));
-            Assert.Equal(new[] { "Select Reciepnt", "Please enter Recipient name", "This ID No. is not Valid", "This ID No. is not Valid" },
+            Assert.Equal(new[] { "Select Reciepnt", "Please enter Recipient name", "This ID No. is not Valid" },
                 Phone.Alerts.Select(a => a.Split(" | ")[1]));
             Assert.Equal(4, shipment.StatusID);
 

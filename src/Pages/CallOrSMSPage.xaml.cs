@@ -49,13 +49,13 @@ namespace Runner.Dispatch.Lannevel.Pages
                 sms = template.fName;
             }
 
-            var m = CrossMessaging.Current.SmsMessenger;
+            var smsMessenger = CrossMessaging.Current.SmsMessenger;
 
             try
             {
                 // When the device cannot send in the background, the compose screen opens instead.
-                if (m.CanSendSmsInBackground)
-                    m.SendSmsInBackground(PhoneNumber, sms);
+                if (smsMessenger.CanSendSmsInBackground)
+                    smsMessenger.SendSmsInBackground(PhoneNumber, sms);
                 else
                     await Main.SendSMSAsync(PhoneNumber, sms);
             }
@@ -63,8 +63,8 @@ namespace Runner.Dispatch.Lannevel.Pages
             {
                 // Falls back to the compose screen, which only opens it; the log below is
                 // written either way, even if neither send path ran.
-                if (m.CanSendSms)
-                    m.SendSms(PhoneNumber, sms);
+                if (smsMessenger.CanSendSms)
+                    smsMessenger.SendSms(PhoneNumber, sms);
             }
             finally
             {
@@ -84,9 +84,9 @@ namespace Runner.Dispatch.Lannevel.Pages
         {
             try
             {
-                var task = CrossMessaging.Current.PhoneDialer;
-                if (task.CanMakePhoneCall)
-                    task.MakePhoneCall(PhoneNumber);
+                var phoneCallTask = CrossMessaging.Current.PhoneDialer;
+                if (phoneCallTask.CanMakePhoneCall)
+                    phoneCallTask.MakePhoneCall(PhoneNumber);
                 else
                     Main.PlacePhoneCall(PhoneNumber);
 

@@ -153,11 +153,11 @@ namespace Runner.Dispatch.Lannevel.Pages
         {
             // FromBase64String throws on malformed input; the exception is caught by
             // GetClientLogo, so the logo is then left unchanged.
-            byte[] dd = System.Convert.FromBase64String(imageString);
+            byte[] imageBytes = System.Convert.FromBase64String(imageString);
 
             using (FileStream st = new FileStream(Main.imgLogoFile, FileMode.Create, FileAccess.Write))
             {
-                await st.WriteAsync(dd);
+                await st.WriteAsync(imageBytes);
             }
 
             return true;

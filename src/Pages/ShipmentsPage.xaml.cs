@@ -130,7 +130,7 @@ namespace Runner.Dispatch.Lannevel.Pages
             LstPending.ItemSelected += LstPending_ItemSelected;
             LstPending.Refreshing += LstPending_Refreshing;
             var pendingTemplate = new DataTemplate();
-            ((IDataTemplate)pendingTemplate).LoadTemplate = new ds
+            ((IDataTemplate)pendingTemplate).LoadTemplate = new PendingRowTemplate
             {
                 parentValues = new object[] { pendingTemplate, LstPending, pendingContent, pendingGrid, pgPending, this },
                 root = this
@@ -203,7 +203,7 @@ namespace Runner.Dispatch.Lannevel.Pages
             LstDelivered.ItemSelected += LstDelivered_ItemSelected;
             LstDelivered.Refreshing += LstDelivered_Refreshing;
             var deliveredTemplate = new DataTemplate();
-            ((IDataTemplate)deliveredTemplate).LoadTemplate = new dt
+            ((IDataTemplate)deliveredTemplate).LoadTemplate = new DeliveredRowTemplate
             {
                 parentValues = new object[] { deliveredTemplate, LstDelivered, deliveredContent, deliveredGrid, pgDelivered, this },
                 root = this
@@ -278,7 +278,7 @@ namespace Runner.Dispatch.Lannevel.Pages
             LstNotDelivered.ItemSelected += LstNotDelivered_ItemSelected;
             LstNotDelivered.Refreshing += LstNotDelivered_Refreshing;
             var notDeliveredTemplate = new DataTemplate();
-            ((IDataTemplate)notDeliveredTemplate).LoadTemplate = new du
+            ((IDataTemplate)notDeliveredTemplate).LoadTemplate = new NotDeliveredRowTemplate
             {
                 parentValues = new object[] { notDeliveredTemplate, LstNotDelivered, notDeliveredContent, notDeliveredGrid, pgNotDelivered, this },
                 root = this
@@ -353,7 +353,7 @@ namespace Runner.Dispatch.Lannevel.Pages
             LstDeliveryGroup.ItemSelected += LstDeliveryGroup_ItemSelected;
             LstDeliveryGroup.Refreshing += LstDeliveryGroup_Refreshing;
             var deliveryGroupTemplate = new DataTemplate();
-            ((IDataTemplate)deliveryGroupTemplate).LoadTemplate = new dv
+            ((IDataTemplate)deliveryGroupTemplate).LoadTemplate = new DeliveryGroupRowTemplate
             {
                 parentValues = new object[] { deliveryGroupTemplate, LstDeliveryGroup, deliveryGroupContent, deliveryGroupGrid, pgDeliveryGroup, this },
                 root = this
@@ -707,7 +707,7 @@ namespace Runner.Dispatch.Lannevel.Pages
             return new ViewCell { View = grid };
         }
 
-        private sealed partial class dv
+        private sealed partial class DeliveryGroupRowTemplate
         {
             internal object[] parentValues;
             internal ShipmentsPage root;
@@ -818,7 +818,7 @@ namespace Runner.Dispatch.Lannevel.Pages
         /// The pending list's row: AWB, name, mobile, phone, address and instructions beside a
         /// person icon, and a button that adds the shipment to the delivery group.
         /// </summary>
-        private sealed class ds
+        private sealed class PendingRowTemplate
         {
             internal object[] parentValues;
             internal ShipmentsPage root;
@@ -866,7 +866,7 @@ namespace Runner.Dispatch.Lannevel.Pages
         /// <summary>
         /// The delivered list's row.
         /// </summary>
-        private sealed class dt
+        private sealed class DeliveredRowTemplate
         {
             internal object[] parentValues;
             internal ShipmentsPage root;
@@ -877,7 +877,7 @@ namespace Runner.Dispatch.Lannevel.Pages
         /// <summary>
         /// The not-delivered list's row.
         /// </summary>
-        private sealed class du
+        private sealed class NotDeliveredRowTemplate
         {
             internal object[] parentValues;
             internal ShipmentsPage root;

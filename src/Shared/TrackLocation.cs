@@ -150,27 +150,27 @@ namespace Runner.Dispatch.Lannevel.Shared
 
         private static void PositionChanged(object sender, PositionEventArgs e)
         {
-            var val = e.Position;
+            var position = e.Position;
 
             // A fix is skipped only when it has not moved: 0.000003 degrees is roughly 0.33 m.
-            if (LastPosition != null && Math.Abs(val.Latitude - LastPosition.Latitude) < 0.000003
-                && Math.Abs(val.Longitude - LastPosition.Longitude) < 0.000003)
+            if (LastPosition != null && Math.Abs(position.Latitude - LastPosition.Latitude) < 0.000003
+                && Math.Abs(position.Longitude - LastPosition.Longitude) < 0.000003)
             {
                 return;
             }
-            LastPosition = val;
+            LastPosition = position;
             // This call is not awaited, so the handler returns before the save finishes and any
             // fault stays inside SaveLocation's own catch.
             SaveLocation(new LocationTrack
             {
-                Latitude = val.Latitude,
-                Longitude = val.Longitude,
-                TransDate = val.Timestamp.DateTime,
-                Heading = val.Heading,
-                Speed = val.Speed,
-                Accuracy = val.Accuracy,
-                Altitude = val.Altitude,
-                AltitudeAccuracy = val.AltitudeAccuracy,
+                Latitude = position.Latitude,
+                Longitude = position.Longitude,
+                TransDate = position.Timestamp.DateTime,
+                Heading = position.Heading,
+                Speed = position.Speed,
+                Accuracy = position.Accuracy,
+                Altitude = position.Altitude,
+                AltitudeAccuracy = position.AltitudeAccuracy,
                 Serial = Main.GetSerial(),
 
             });

@@ -36,10 +36,7 @@ namespace Runner.Dispatch.Lannevel
         {
             get
             {
-                string URL;
-                URL = APIHost + APIPath;
-
-                return URL;
+                return APIHost + APIPath;
             }
         }
 

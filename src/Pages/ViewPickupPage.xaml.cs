@@ -109,8 +109,7 @@ namespace Runner.Dispatch.Lannevel.Pages
 
             try
             {
-                Position position = new Position();
-                position = await Shared.Main.GetPosition();
+                Position position = await Shared.Main.GetPosition();
 
                 //  Update the pickup from the Entry
                 this.Pickup.Updated = true;
@@ -130,10 +129,9 @@ namespace Runner.Dispatch.Lannevel.Pages
                 Shared.Main.DB.Update(this.Pickup);
 
                 //  Set the event to signal that the data has changed
-                EventArgs e1 = new EventArgs();
                 // The change is signalled before the page closes, so listeners can refresh while
                 // it is still shown.
-                this.Pickup.OnDataChanged(this.Pickup, e1);
+                this.Pickup.OnDataChanged(this.Pickup, new EventArgs());
 
                 //  Pop the page
                 await this.Navigation.PopModalAsync();

@@ -142,10 +142,10 @@ namespace Runner.Dispatch.Lannevel.Pages
         {
             try
             {
-                pkrReasons.ItemsSource = (System.Collections.IList)Main.reasons;
+                pkrReasons.ItemsSource = Main.reasons;
                 pkrReasons.ItemDisplayBinding = new Binding(Main.fldName);
 
-                pkrRecipient.ItemsSource = (System.Collections.IList)Main.recipients;
+                pkrRecipient.ItemsSource = Main.recipients;
                 pkrRecipient.ItemDisplayBinding = new Binding(Main.fldName);
             }
             catch (Exception ex)
@@ -327,10 +327,9 @@ namespace Runner.Dispatch.Lannevel.Pages
 
             try
             {
-                Position psn = new Position();
                 // One position is read before the updates, so all shipments in a group are stamped
                 // with the same coordinates.
-                psn = await Main.GetPosition();
+                Position psn = await Main.GetPosition();
 
                 // A delivery-group shipment applies the same outcome and position to every
                 // shipment in the group. The null check falls back to updating only this shipment.
@@ -346,10 +345,9 @@ namespace Runner.Dispatch.Lannevel.Pages
                     UpdateShipmentData(Shipment, psn);
                 }
 
-                EventArgs e1 = new EventArgs();
                 // Raised only for the shipment this page was opened with, even when a whole group
                 // was updated.
-                Shipment.OnDataChanged(Shipment, e1);
+                Shipment.OnDataChanged(Shipment, new EventArgs());
 
                 TrackLocation.SaveVisitLocation(Shipment);
 

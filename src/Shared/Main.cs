@@ -192,7 +192,6 @@ namespace Runner.Dispatch.Lannevel.Shared
             try
             {
                 clients = new Clients();
-                var request = new { };
                 object response = await CallClientsAPI(url);
                 if (response == null)
                 {
@@ -415,8 +414,7 @@ namespace Runner.Dispatch.Lannevel.Shared
             {
                 HttpClient httpClient = new HttpClient();
 
-                HttpResponseMessage response = new HttpResponseMessage(HttpStatusCode.BadRequest);
-                response = await httpClient.GetAsync(url);
+                HttpResponseMessage response = await httpClient.GetAsync(url);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     string values = await response.Content.ReadAsStringAsync();
@@ -651,7 +649,6 @@ namespace Runner.Dispatch.Lannevel.Shared
                 string Hour = DateTime.Now.Hour.ToString("00");
                 string Minut = DateTime.Now.Minute.ToString("00");
                 string Second = DateTime.Now.Second.ToString("00");
-                string Tmmm = DateTime.Now.Millisecond.ToString();
 
                 serial = System.Convert.ToInt32(Day + Hour + Minut + Second);
             }
@@ -998,8 +995,7 @@ namespace Runner.Dispatch.Lannevel.Shared
                 {
                     return false;
                 }
-                RunnerData newRunner = new RunnerData();
-                newRunner = JsonConvert.DeserializeObject<RunnerData>(response.ToString());
+                RunnerData newRunner = JsonConvert.DeserializeObject<RunnerData>(response.ToString());
 
 
 
@@ -1148,9 +1144,7 @@ namespace Runner.Dispatch.Lannevel.Shared
                 }
                 // The reply is applied whether it came at once or after signing in again.
                 {
-                    DataUpdated dataUpdated = new DataUpdated();
-
-                    dataUpdated = JsonConvert.DeserializeObject<DataUpdated>(response.ToString());
+                    DataUpdated dataUpdated = JsonConvert.DeserializeObject<DataUpdated>(response.ToString());
 
                     if (dataUpdated.ShipmentUpdts != null)
                     {
@@ -1404,8 +1398,7 @@ namespace Runner.Dispatch.Lannevel.Shared
                 {
                     return false;
                 }
-                RunnerData newRunner = new RunnerData();
-                newRunner = JsonConvert.DeserializeObject<RunnerData>(response.ToString());
+                RunnerData newRunner = JsonConvert.DeserializeObject<RunnerData>(response.ToString());
 
                 deliveryStatuses = newRunner.DeliveryStatuses;
                 reasons = newRunner.Reasons;
@@ -1545,9 +1538,7 @@ namespace Runner.Dispatch.Lannevel.Shared
                 }
                 // The reply is applied whether it came at once or after signing in again.
                 {
-                    DataUpdated dataUpdated = new DataUpdated();
-
-                    dataUpdated = JsonConvert.DeserializeObject<DataUpdated>(response.ToString());
+                    DataUpdated dataUpdated = JsonConvert.DeserializeObject<DataUpdated>(response.ToString());
 
                     if (dataUpdated.ShipmentUpdts != null)
                     {
@@ -1689,9 +1680,7 @@ namespace Runner.Dispatch.Lannevel.Shared
                     }
                     // The reply is applied whether it came at once or after signing in again.
                     {
-                        GeneralResponse generalResponse = new GeneralResponse();
-
-                        generalResponse = JsonConvert.DeserializeObject<GeneralResponse>(response);
+                        GeneralResponse generalResponse = JsonConvert.DeserializeObject<GeneralResponse>(response);
                         if (generalResponse.Success)
                         {
                             shipment.IsUploadedPOD = true;

@@ -38,7 +38,6 @@ namespace Runner.Dispatch.Lannevel.ViewModels
          /// </summary>
          public void ReCalcDelivered()
         {
-            var list = Shared.Main.processedShipments;
             DeliveredProcessedShipments = Shared.Main.processedShipments.FindAll(delegate (ShipmentData ProcessedShipment)
             {
                 if (string.IsNullOrEmpty(DeliveredFilter))

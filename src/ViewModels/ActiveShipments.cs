@@ -420,7 +420,6 @@ namespace Runner.Dispatch.Lannevel.ViewModels
                 {
                     if (Shared.Main.currentCompany.ApiVersion >= 5)
                     {
-                        var list = Shared.Main.shipments;
                         var AllCollected = Shared.Main.shipments.FindAll(delegate (Shipment shipment)
                         {
                             return shipment.StatusID == 5 || shipment.StatusID == 16;
